@@ -1,0 +1,25 @@
+using System;
+using nortero.IO;
+using System.Net.Cache;
+using System.Web;
+using System.Web.Script.Serialization;
+
+
+namespace TwoDnsClient
+{
+    class Globals
+    {
+        public Globals()
+        { }
+
+        /// <summary>
+        /// Version string exposed to the rest of the client.
+        /// </summary>
+        public static string Version = "2016.5";
+        /// <summary>
+        /// Service name used when the client registers and runs as a Windows service.
+        /// </summary>
+        public static string ServiceName = "TwoDnsClient";
+        public static string ServiceDisplayName = "TwoDns Update Client";
+    }
+}
