@@ -36,6 +36,12 @@ namespace TwoDnsClient
         /// </summary>
         private static object lockObject;
 
+        public const string DefaultIpLookupUrl = "http://ip-lookup.example";
+        public const string DefaultUpdateUrl = "https://update.twodns.de/update";
+
+        private string ipLookupUrl;
+        private string updateUrl;
+
         static DnsUpdater()
         {
             lockObject = new object();
@@ -45,8 +51,10 @@ namespace TwoDnsClient
             lastUpdate = DateTime.MinValue;
         }
 
-        public DnsUpdater()
+        public DnsUpdater(string ipLookupUrl, string updateUrl)
         {
+            this.ipLookupUrl = ipLookupUrl;
+            this.updateUrl = updateUrl;
         }
 
         public IPAddress GetPublicIPAddress()
@@ -57,7 +65,7 @@ namespace TwoDnsClient
             JavaScriptSerializer serializer = new JavaScriptSerializer();
             try
             {
-                string result = webif.DownloadString("http://ip-lookup.example");
+                string result = webif.DownloadString(ipLookupUrl);
                 var dict = (Dictionary<string, object>)serializer.DeserializeObject(result);
                 // A response is accepted only if it is exactly {"IP": ...}. Any other shape falls
                 // through and returns None.
@@ -95,7 +103,7 @@ namespace TwoDnsClient
             {
                 // Hostname and address go into the query without escaping. The credentials are
                 // sent via HTTP authentication.
-                result = webif.DownloadString(string.Format("https://update.twodns.de/update?hostname={0}&ip={1}", hostname, addr.ToString()));
+                result = webif.DownloadString(string.Format("{0}?hostname={1}&ip={2}", updateUrl, hostname, addr.ToString()));
 
                 // A reply starting with "GOOD " counts as success. "NOHOST" raises an error, and
                 // any other reply returns false.

@@ -21,5 +21,10 @@ namespace TwoDnsClient
         /// </summary>
         public static string ServiceName = "TwoDnsClient";
         public static string ServiceDisplayName = "TwoDns Update Client";
+        /// <summary>
+        /// Log- und Einstellungsdatei im Programmordner des Dienstes.
+        /// </summary>
+        public static string LogFilename = AppFolders.GetAppFolder(ServiceName, ServiceName + ".log");
+        public static string ConfigFilename = AppFolders.GetAppFolder(ServiceName, ServiceName + ".ini");
     }
 }

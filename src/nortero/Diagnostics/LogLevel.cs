@@ -1,0 +1,13 @@
+namespace nortero.Diagnostics
+{
+    /// <summary>
+    /// Schweregrad eines Logeintrags, aufsteigend geordnet.
+    /// </summary>
+    public enum LogLevel
+    {
+        Debug,
+        Info,
+        Warn,
+        Error
+    }
+}
