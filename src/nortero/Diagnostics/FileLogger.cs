@@ -183,6 +183,9 @@ namespace nortero.Diagnostics
         /// <param name="data">Optionale zu logende Daten</param>
         public override void Write(LogLevel level, string module, string message, string data)
         {
+            if (level < LogLevel)
+                return;         // Eintrag unterhalb des eingestellten Log-Levels
+
             CheckNewDay();      // check für neuen Tag
 
             if (logWriter != null)

@@ -82,9 +82,8 @@ namespace nortero.Framework.Text
 
         public static DateTime NowUTC
         {
-            // Returns local time, not UTC, because DateTime.Now is already local and ToLocalTime
-            // leaves it unchanged.
-            get { return DateTime.Now.ToLocalTime(); }
+            // Returns the current time in UTC.
+            get { return DateTime.UtcNow; }
         }
 
         private static DateTimeStyles GetUtcStyle(bool utc)
