@@ -22,7 +22,7 @@ namespace TwoDnsClient
         public static string ServiceName = "TwoDnsClient";
         public static string ServiceDisplayName = "TwoDns Update Client";
         /// <summary>
-        /// Log- und Einstellungsdatei im Programmordner des Dienstes.
+        /// Log file and ini file in the service's folder under CommonApplicationData.
         /// </summary>
         public static string LogFilename = AppFolders.GetAppFolder(ServiceName, ServiceName + ".log");
         public static string ConfigFilename = AppFolders.GetAppFolder(ServiceName, ServiceName + ".ini");

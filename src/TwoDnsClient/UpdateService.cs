@@ -8,15 +8,15 @@ using nortero.IO;
 namespace TwoDnsClient
 {
     /// <summary>
-    /// Der Dienst: ermittelt die öffentliche IP-Adresse und registriert sie bei Änderung.
+    /// The service: looks up the public IP address and registers it whenever it changes.
     /// </summary>
     class UpdateService : ServiceBase
     {
         private const string Module = "UpdateService";
 
-        private ConfigFile config;              // Einstellungen aus der ini-Datei
+        private ConfigFile config;              // settings from the ini file
         private DnsUpdater updater;
-        private IPAddress registeredAddress;    // zuletzt erfolgreich registrierte Adresse
+        private IPAddress registeredAddress;    // last address registered with success
         private Timer timer;
 
         public UpdateService()
@@ -53,8 +53,8 @@ namespace TwoDnsClient
         }
 
         /// <summary>
-        /// Ein Durchlauf: Adresse ermitteln und, falls neu, registrieren. Fehler werden geloggt,
-        /// der nächste Durchlauf versucht es erneut.
+        /// One cycle: looks up the address and registers it if it is new. Failures are logged, and
+        /// the next cycle tries again.
         /// </summary>
         internal void UpdateCycle()
         {

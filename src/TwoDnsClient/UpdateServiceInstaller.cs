@@ -5,7 +5,7 @@ using System.ServiceProcess;
 namespace TwoDnsClient
 {
     /// <summary>
-    /// Registriert den Dienst (installutil).
+    /// Registers the service (installutil).
     /// </summary>
     [RunInstaller(true)]
     public class UpdateServiceInstaller : Installer
