@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using nortero.Diagnostics;
 using nortero.IO;
 using Xunit;
@@ -54,6 +55,15 @@ namespace TwoDnsClient.Tests.nortero
                 Log.Error("Modul", "Error");
             });
             Assert.Equal(new[] { "Info", "Error" }, lines.Select(l => l.Split(' ').Last()));
+        }
+
+        [Fact]
+        public void ConcurrentWritesStayWhole()
+        {
+            FileLogger logger = new FileLogger(Path.Combine(dir, "test.log"));
+            string[] lines = WriteAndRead(logger, () => Parallel.For(0, 2000, i => Log.Info("Modul", "Eintrag " + i)));
+            Assert.Equal(2000, lines.Length);
+            Assert.All(lines, l => Assert.Matches(@"^\* .* \[Info\] <Modul> Eintrag \d+$", l));
         }
 
         [Fact]

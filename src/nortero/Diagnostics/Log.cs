@@ -100,11 +100,14 @@ namespace nortero.Diagnostics
 
         /// <summary>
         /// The LogLevel setting is not checked here, so every level is passed through to the
-        /// logger.
+        /// logger. The lock serializes all writes, as the logger is shared by every thread.
         /// </summary>
         private void Write(LogLevel level, string module, string message, string data)
         {
-            logger.Write(level, module, message, data);
+            lock (lockObject)
+            {
+                logger.Write(level, module, message, data);
+            }
         }
 
         private void Write(LogLevel level, string module, string message, Exception e)
@@ -125,12 +128,7 @@ namespace nortero.Diagnostics
             sb.AppendLine("]");
             sb.AppendLine(o.ToString());
 
-            // Only object dumps are serialized through this lock. Plain writes reach the logger
-            // without it.
-            lock (lockObject)
-            {
-                this.Write(level, module, message, sb.ToString());
-            }
+            this.Write(level, module, message, sb.ToString());
         }
     }
 }
