@@ -21,6 +21,7 @@ namespace TwoDnsClient.Tests.nortero
             Assert.Equal("example.org", config.GetString("HOST"));
             Assert.Equal(80, config.GetInt("port", 80));
             Assert.Equal("fehlt", config.GetString("Missing", "fehlt"));
+            Assert.Equal("zwei", new ConfigFile(WriteIni("Key = eins\nKEY = zwei\n")).GetString("Key"));
 
             ConfigFile missing = new ConfigFile(Path.Combine(AppFolders.CreateTemporaryDirectory(), "none.ini"));
             Assert.True(missing.IsNewFile);

@@ -123,9 +123,8 @@ namespace nortero.IO
                         line.name = key;
                         line.value = val;
                         line.equalPos = pos;
-                        // A duplicate key throws ArgumentException from Dictionary.Add and aborts
-                        // loading.
-                        parameters.Add(key, line);
+                        // A key given twice takes its later value; both lines stay for Save.
+                        parameters[key] = line;
                     }
 
                     paramLines.Add(line);
