@@ -57,6 +57,7 @@ namespace nortero.IO
                 filename = value;
                 // Setting the file name reloads and discards unsaved changes without warning.
                 ReadFromFile();
+                isDirty = false;
             }
         }
 
