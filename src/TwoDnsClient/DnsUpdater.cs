@@ -90,6 +90,10 @@ namespace TwoDnsClient
             {
                 // no IP received
             }
+            catch (FormatException)
+            {
+                // no valid IP received
+            }
             return IPAddress.None;
         }
 
