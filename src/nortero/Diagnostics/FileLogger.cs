@@ -142,9 +142,9 @@ namespace nortero.Diagnostics
                 {
                     string f = Path.GetFileName(d);
                     string e = Path.GetExtension(d);
-                    // A prefix match means any file whose name starts with the base name and has
-                    // the same extension counts toward the limit.
-                    if (f.StartsWith(filename) && e == ext)
+                    // Only files named like the current one, base_yyyy-MM-dd.ext, count toward
+                    // the limit; other files that merely share the base name are left alone.
+                    if (f.StartsWith(filename + "_") && e == ext && f.Length == Path.GetFileName(currentLogFilename).Length)
                         files.Add(d);
                 }
                 if (files.Count > maxLogs)
