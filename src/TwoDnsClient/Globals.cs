@@ -1,9 +1,4 @@
-using System;
 using nortero.IO;
-using System.Net.Cache;
-using System.Web;
-using System.Web.Script.Serialization;
-
 
 namespace TwoDnsClient
 {
