@@ -130,15 +130,15 @@ namespace nortero.Diagnostics
 
             CreatePathIfNotExist(dir);
             // Pruning runs on every Write, not only when the day changes.
-            string[] di = Directory.GetFiles(dir);
+            string[] dirFiles = Directory.GetFiles(dir);
 
-            if (di.Length > 0)
+            if (dirFiles.Length > 0)
             {
                 string filename = Path.GetFileNameWithoutExtension(logFilename);
                 string ext = Path.GetExtension(logFilename);
 
                 List<string> files = new List<string>();
-                foreach (string d in di)
+                foreach (string d in dirFiles)
                 {
                     string f = Path.GetFileName(d);
                     string e = Path.GetExtension(d);
