@@ -86,7 +86,7 @@ namespace nortero.Diagnostics
                 fm = FileMode.Create;
 
             FileStream fs = new FileStream(currentLogFilename, fm, FileAccess.Write, FileShare.ReadWrite);
-            logWriter = new StreamWriter(fs, System.Text.Encoding.UTF8);
+            logWriter = new StreamWriter(fs, Encoding.UTF8);
         }
 
         public string GetCurrentFilename
