@@ -147,10 +147,10 @@ namespace nortero.IO
             if (!string.IsNullOrEmpty(path) && !Directory.Exists(path))
                 Directory.CreateDirectory(path);
 
-            StreamWriter sr = new StreamWriter(filename);
+            StreamWriter writer = new StreamWriter(filename);
             foreach (LineInfo s in paramLines)
-                sr.WriteLine(s.text);
-            sr.Close();
+                writer.WriteLine(s.text);
+            writer.Close();
             isDirty = false;
         }
 
