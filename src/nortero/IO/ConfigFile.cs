@@ -258,7 +258,7 @@ namespace nortero.IO
                 // for lookups.
                 line.name = param;
                 line.value = value;
-                line.text = param + " = " + value.ToString();
+                line.text = param + " = " + value;
                 // The offset points at '=' inside "param = value": the parameter length plus the
                 // one space before it.
                 line.equalPos = param.Length + 2;
