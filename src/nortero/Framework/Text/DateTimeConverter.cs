@@ -22,14 +22,14 @@ namespace nortero.Framework.Text
 
             // The format is chosen by string length alone: 14 characters picks "yyyyMMddHHmmss", 8
             // picks "yyyyMMdd", 15 picks "yyyyMMdd HHmmss", 19 picks "yyyy-MM-dd HH:mm:ss".
-            string[] pars = { "yyyyMMddHHmmss", "yyyyMMdd", "yyyyMMdd HHmmss", "yyyyMMddHHmmss", "yyyy-MM-dd HH:mm:ss" };
-            string par = pars[0];
+            string[] formats = { "yyyyMMddHHmmss", "yyyyMMdd", "yyyyMMdd HHmmss", "yyyyMMddHHmmss", "yyyy-MM-dd HH:mm:ss" };
+            string format = formats[0];
             // When several formats share a length, the last one in the list wins. Any other length
             // falls back to the first format.
-            foreach (var p in pars)
-                if (p.Length == dateStr.Length) par = p;
+            foreach (var f in formats)
+                if (f.Length == dateStr.Length) format = f;
 
-            DateTime.TryParseExact(dateStr, par, CultureInfo.InvariantCulture,
+            DateTime.TryParseExact(dateStr, format, CultureInfo.InvariantCulture,
                             style, out result);
 
             return result;
